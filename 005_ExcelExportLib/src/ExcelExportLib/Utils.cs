@@ -1,0 +1,53 @@
+using System;
+using System.Text;
+
+namespace ExcelExportLib
+{
+    public static class Utils
+    {
+        /// <summary>
+        /// Formats a date as yyyy-MM-ddT followed by the long time string of the current culture. A
+        /// one-digit hour is padded, so "9:05:00" becomes "09:05:00".
+        /// </summary>
+        public static string GetExcelDate(this DateTime date)
+        {
+            StringBuilder sb = new StringBuilder();
+            sb.Append(date.Year);
+            sb.Append("-");
+            sb.Append(date.Month.ToString("00"));
+            sb.Append("-");
+            sb.Append(date.Day.ToString("00"));
+            sb.Append("T");
+            string timeIndicator = date.ToLongTimeString();
+            if (timeIndicator.IndexOf(':') == 1) sb.Append('0');
+            sb.Append(timeIndicator);
+            return sb.ToString();
+        }
+
+        public static string ToIntString(this bool value)
+        {
+            if (value)
+            {
+                return "1";
+            }
+            else
+            {
+                return "0";
+            }
+        }
+        /// <summary>
+        /// A null value throws when cast.
+        /// </summary>
+        public static string ToIntString(this bool? value)
+        {
+            if ((bool)value)
+            {
+                return "1";
+            }
+            else
+            {
+                return "0";
+            }
+        }
+    }
+}
