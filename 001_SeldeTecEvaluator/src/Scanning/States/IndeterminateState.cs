@@ -97,7 +97,7 @@ namespace SeldeTec.Evaluator.Scanning.States
 				{
 					// Any other character, for example '#', is rejected with its one-character
 					// span.
-					throw new Evaluator.ScanException(
+					throw new ScanException(
 						String.Format ("Unknown token '{0}'.", this.Context.GetSubstring (this.StartPosition, position)),
 						this.StartPosition, position);
 				}
