@@ -148,7 +148,7 @@ namespace SeldeTec.Evaluator.Parsing
                 // allowed inside the brackets.
                 Node expressionNode = CreateExpressionNode(_startPrecedence);
                 _tokenStream.Expect<CloseRoundBracketToken>();
-                return expressionNode;
+                node = expressionNode;
             }
             else
             {
@@ -445,8 +445,8 @@ namespace SeldeTec.Evaluator.Parsing
                 else if (!_typeResolver.IsNamespace(identifier))
                 {
                     // The error span runs from the first identifier to the start of the next
-                    // token.
-                    throw new ParseException(String.Format("No such namespace '{0}'.", identifier), identifierToken.StartPosition, _tokenStream.Peek().StartPosition);
+                    // token, or to the end of the input when no token follows.
+                    throw new ParseException(String.Format("No such namespace '{0}'.", identifier), identifierToken.StartPosition, _tokenStream.IsEndOfStream() ? _tokenStream.LastPosition : _tokenStream.Peek().StartPosition);
                 }
 
                 _tokenStream.Expect<PeriodToken>();

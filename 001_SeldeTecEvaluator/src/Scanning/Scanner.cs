@@ -106,7 +106,7 @@ namespace SeldeTec.Evaluator.Scanning
 				// string, and the error covers its start to the last character.
 				throw new ScanException (
 					String.Format ("Incomplete token '{0}'.", context.GetSubstring (state.StartPosition, input.Length - 1)),
-					state.StartPosition, input.Length);
+					state.StartPosition, input.Length - 1);
 			}
 
 			// The input must not be null, because the loop above reads input.Length.

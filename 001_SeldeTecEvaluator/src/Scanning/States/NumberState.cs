@@ -23,10 +23,12 @@ namespace SeldeTec.Evaluator.Scanning.States
 		{
 			// If it's a digit, keep going.
 			//
-			if (char.IsNumber (c) || c == 'U' || c == 'u' || c == 'L' || c == 'l' || c == 'X' || c == 'x')
+			if (char.IsNumber (c) || c == 'U' || c == 'u' || c == 'L' || c == 'l' || c == 'X' || c == 'x'
+				|| (Uri.IsHexDigit (c) && this.Context.GetSubstring (this.StartPosition, position - 1).ToLower ().StartsWith ("0x")))
 			{
-				// Digits and the U, L and X letters are collected in any order. Their validity is
-				// only checked once the token ends, so "12uL" reaches the suffix switch as "ul".
+				// Digits and the U, L and X letters are collected in any order, and after "0x" the
+				// hex digits A to F too. Their validity is only checked once the token ends, so
+				// "12uL" reaches the suffix switch as "ul".
 				state = this;
 				return;
 			}

@@ -40,7 +40,7 @@ namespace SeldeTec.Evaluator.Scanning.States
 			{
 				// Add the period token and revert to initial state.
 				//
-				this.Context.AddToken (new Operators.Primary.PeriodToken (StartPosition, position));
+				this.Context.AddToken (new Operators.Primary.PeriodToken (StartPosition, position - 1));
 				// The current character is processed again from a fresh state that starts at its
 				// position.
 				state = new IndeterminateState (this.Context, position);

@@ -12,6 +12,12 @@ namespace SeldeTec.Evaluator.Scanning.States
 	/// </summary>
 	sealed public class StringState : State
 	{
+		/// <summary>
+		/// Set on the first quote of a doubled pair in a verbatim string, so the second one is
+		/// read as text and does not close the string.
+		/// </summary>
+		private bool _pairedQuote;
+
 		#region Constructors
 
 		/// <summary>
@@ -46,6 +52,15 @@ namespace SeldeTec.Evaluator.Scanning.States
 				{
 					// We're a verbatim string.
 					//
+					// The second quote of a doubled pair is text.
+					//
+					if (_pairedQuote)
+					{
+						_pairedQuote = false;
+						state = this;
+						return;
+					}
+
 					// See if there is anything at all.
 					//
 					if (position - this.StartPosition <= 1)
@@ -108,6 +123,8 @@ namespace SeldeTec.Evaluator.Scanning.States
 						state = new IndeterminateState (this.Context, position + 1);
 						return;
 					}
+
+					_pairedQuote = true;
 				}
 				else
 				{
