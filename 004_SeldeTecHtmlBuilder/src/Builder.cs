@@ -19,8 +19,8 @@ namespace SeldeTec.HtmlBuilder
 	public class Builder : IBuilder
 	{
 		/// <summary>
-		/// Uses the XHTML 1.1 doctype; the resolver and converter are set after the chained
-		/// constructor, so they are only available through this overload.
+		/// Uses the XHTML 1.1 doctype; the converter is set after the chained constructor, so it is
+		/// only available through this overload.
 		/// </summary>
 		public Builder( string template, Ev::Types.CompositeResolver resolver, XHtmlConverter xhtmlConverter ) : this( "<!DOCTYPE html PUBLIC \"-//W3C//DTD XHTML 1.1//EN\" \"http://www.w3.org/TR/xhtml11/DTD/xhtml11.dtd\">", template, resolver )
 		{
@@ -38,6 +38,7 @@ namespace SeldeTec.HtmlBuilder
 				throw new ArgumentNullException( "resolver" );
 
 			this._docType = docType;
+			this._baseResolver = resolver;
 			this._xmlDoc = new XmlDocument();
 			// With no resolver, the DTD named in a template's doctype is never fetched during
 			// LoadXml.

@@ -178,7 +178,7 @@ namespace SeldeTec.HtmlBuilder.Conversion
 								// "-->" for comments or past ">" otherwise.
 								if( names.Count > 0 && names[ 0 ].Name.StartsWith( "!" ) )
 								{
-									bool caseDirective = names[ 0 ].Name.StartsWith( "!--" );
+									bool caseDirective = rawText.StartsWith( "!--" );
 									string quickDirective = caseDirective ? "-->" : ">";
 									if( i < sinput.Length && sinput[ i ] == '>' )
 										rawText += ">";
@@ -189,10 +189,10 @@ namespace SeldeTec.HtmlBuilder.Conversion
 										{
 											eodLoc = sinput.IndexOf( ">", i );
 											if( eodLoc >= 0 )
-												i = eodLoc + 1;
+												i = eodLoc;
 										}
 										else
-											i = eodLoc + 3;
+											i = eodLoc + 2;
 									}
 								}
 								else if( names.Count > 0 && names[ 0 ].Name.Length > 0 && names[ 0 ].Name[ 0 ] != '?' )
@@ -540,7 +540,7 @@ namespace SeldeTec.HtmlBuilder.Conversion
 						if( char.IsWhiteSpace( input[ i ] ) )
 						{
 							state = AttributeState.Unknown;
-							pointEnd = i;
+							pointEnd = i - 1;
 							output.Add( new Attribute( input, pointStart, pointEquals, pointEnd ) );
 							break;
 						}
@@ -548,7 +548,7 @@ namespace SeldeTec.HtmlBuilder.Conversion
 				}
 			}
 			// A trailing word or a "name=" with no value still becomes an attribute when valid.
-			if( state == AttributeState.InPreAttribute || state == AttributeState.InPostAttribute )
+			if( state == AttributeState.InPreAttribute || state == AttributeState.InPostAttribute || state == AttributeState.InUnquoted )
 			{
 				pointEnd = input.Length - 1;
 				Attribute attribute = new Attribute( input, pointStart, pointEquals, pointEnd );

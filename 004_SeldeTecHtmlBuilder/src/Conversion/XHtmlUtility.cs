@@ -106,7 +106,7 @@ namespace SeldeTec.HtmlBuilder.Conversion
                         int lastCharacter = details.LastCharacter;
                         firstCharacter = Math.Min(Math.Max(0, firstCharacter), originalText.Length - 1);
                         lastCharacter = Math.Min(Math.Max(firstCharacter, lastCharacter), originalText.Length - 1);
-                        if (currentPosition < details.FirstCharacter)
+                        if (currentPosition < firstCharacter)
                         {
                             insertNode = AddXmlText(insertNode, originalText, originalText.Value.Substring(currentPosition, (firstCharacter - currentPosition)));
                         }
@@ -328,7 +328,7 @@ namespace SeldeTec.HtmlBuilder.Conversion
                     case "frameset":
                     case "meta":
                     case "bgsound":
-                    case "marquis":
+                    case "marquee":
                     case "script":
                         {
                             toRemove.Add(test);

@@ -62,11 +62,17 @@ namespace SeldeTec.HtmlBuilder.Conversion
 						case '>':
 							text2.Append( "&gt;" );
 							break;
+						case '&':
+							text2.Append( "&amp;" );
+							break;
+						case '"':
+							text2.Append( "&quot;" );
+							break;
 						default:
 							text2.Append( c );
 							break;
 					}
-			// WriteRaw skips the base escaping, so '&' is passed through unchanged.
+			// WriteRaw skips the base escaping, so the markup characters are escaped above.
 			base.WriteRaw( text2.ToString() );
 		}
 
