@@ -1,11 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Web;
-using SeldeTec.Utility.Xml;
-using SeldeTec.FeedCore.NewsFeed;
 using SeldeTec.Utility;
 using SeldeTec.Utility.Serialization.Streaming;
-using SeldeTec.Utility.Html;
 
 namespace SeldeTec.FeedCore.NodeTree
 {

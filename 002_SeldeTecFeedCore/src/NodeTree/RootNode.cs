@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Web;
-using SeldeTec.Utility.Xml;
-using SeldeTec.FeedCore.NewsFeed;
 using System.Xml;
 using SeldeTec.Utility;
 using SeldeTec.Utility.Collections;

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using SeldeTec.Utility.Security;
 using SeldeTec.Utility.Serialization.Streaming;
-using SeldeTec.Utility.Parsing;
-using SeldeTec.Utility.Settings;
 using System.Security.Cryptography;
 
 namespace SeldeTec.FeedCore.NodeTree
@@ -31,9 +29,9 @@ namespace SeldeTec.FeedCore.NodeTree
 
         public enum PriorityFieldChanged
         {
-            AccumulatedPointsLocal,
-            AccumulatedPointsServer,
-            ArticlesPublishedCount
+            AccumulatedPointsLocal = 1,
+            AccumulatedPointsServer = 2,
+            ArticlesPublishedCount = 4
         }
 
         // Private fields:

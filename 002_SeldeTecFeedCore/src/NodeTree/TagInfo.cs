@@ -72,7 +72,7 @@ namespace SeldeTec.FeedCore.NodeTree
         public Int32 SyncVersion
         {
             get { return this._syncVersion; }
-            set { this._syncVersion = value; }
+            set { this._syncVersion = value; this.RaiseChanged(); }
         }
 
         /// <summary>

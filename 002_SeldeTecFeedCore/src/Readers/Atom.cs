@@ -249,10 +249,10 @@ namespace SeldeTec.FeedCore.Readers
             string uri = null;
 
             int authorTagDepth = reader.Depth;
-            // exit on unmatched close author tag
-            for (bool readOk = reader.Read();
-                readOk && reader.Depth > authorTagDepth;
-                readOk = reader.Read())
+            // exit on unmatched close author tag; a case that reads its element is already on
+            // the next node, so it continues without reading again.
+            bool readOk = reader.Read();
+            while (readOk && reader.Depth > authorTagDepth)
             {
                 if (namespaces.CurrentNamespaceIs(namespaces.Base)
                     &&
@@ -263,20 +263,21 @@ namespace SeldeTec.FeedCore.Readers
                         case "name":
                             {
                                 name = reader.ReadElementContentAsString().Trim();
-                                break;
+                                continue;
                             }
                         case "email":
                             {
                                 email = reader.ReadElementContentAsString().Trim();
-                                break;
+                                continue;
                             }
                             case "uri":
                                 {
                                     uri = reader.ReadElementContentAsString().Trim();
-                                    break;
+                                    continue;
                                 }
                     }
                 }
+                readOk = reader.Read();
             }
 
             // preference order name, email address, uri

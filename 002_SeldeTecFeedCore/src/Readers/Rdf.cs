@@ -136,7 +136,9 @@ namespace SeldeTec.FeedCore.Readers
                                             }
                                             else
                                             {
-                                                read = reader.Read();
+                                                // image, textinput: their title and link are not the channel's
+                                                reader.Skip();
+                                                read = !reader.EOF;
                                             }
                                             break;
                                         }
@@ -306,10 +308,11 @@ namespace SeldeTec.FeedCore.Readers
                     {
                         if (rdfNamespaces.CurrentNamespaceIs(rdfNamespaces.Content))
                         {
-                            if (reader.LocalName.ToLower() == "encoded")
+                            if (reader.NodeType == XmlNodeType.Element && reader.LocalName.ToLower() == "encoded")
                             {
                                 // Takes the node that follows content:encoded as its value; a
-                                // blank value leaves the description unchanged.
+                                // blank value leaves the description unchanged. Its end tag is
+                                // passed over.
                                 if (reader.Read())	// read the value
                                 {
                                     string value = reader.Value;

@@ -46,7 +46,7 @@ namespace SeldeTec.FeedCore.Readers
 				return object.ReferenceEquals(_xmlReader.NamespaceURI, namespaceRef);
 			}
 
-			private static string _digg = "docs/diggrss/";
+			private static string _digg = "http://digg.com/docs/diggrss/";
 			private static string _contentUri = "http://purl.org/rss/1.0/modules/content/";
 			private static string _dublinCoreElementSet = "http://purl.org/dc/elements/1.1/";
 		}
@@ -99,8 +99,10 @@ namespace SeldeTec.FeedCore.Readers
 										// loop would see the same node again forever.
 										reader.Read();
 									}
+									// A link without a scheme is taken as http, as Rdf does.
+									Uri link;
 									if (!String.IsNullOrEmpty(href))
-										channel.Link = new Uri(href);
+										channel.Link = Uri.TryCreate(href, UriKind.Absolute, out link) ? link : new Uri("http://" + href);
 									break;
 								case "author":
 									channel.Author = Util.ReadElementContent(reader);
@@ -214,7 +216,7 @@ namespace SeldeTec.FeedCore.Readers
 							{
 								item.Description = Util.ReadElementContent(reader);
 							}
-							if (namespaces.CurrentNamespaceIs(namespaces.DublinCoreElementSet) && reader.LocalName.ToLower() == "date")
+							else if (namespaces.CurrentNamespaceIs(namespaces.DublinCoreElementSet) && reader.LocalName.ToLower() == "date")
 							{
 								try
 								{
@@ -224,13 +226,16 @@ namespace SeldeTec.FeedCore.Readers
 								{
 								}
 							}
-							if (namespaces.CurrentNamespaceIs(namespaces.Digg) && reader.LocalName.ToLower() == "category")
+							else if (namespaces.CurrentNamespaceIs(namespaces.Digg) && reader.LocalName.ToLower() == "category")
 							{
 								item.Category = HttpUtility.HtmlDecode(Util.ReadElementContent(reader));
 							}
-							// Reads one node ahead unconditionally, even after an extension
-							// element was consumed above.
-							hasContent = reader.Read();
+							// Reads one node ahead only when no extension element was consumed
+							// above; a consumed one leaves the reader on the next node already.
+							else
+							{
+								hasContent = reader.Read();
+							}
 							break;
 					}
 				}
