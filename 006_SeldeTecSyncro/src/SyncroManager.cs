@@ -11,8 +11,6 @@ using SeldeTec.Utility.Net;
 using SeldeTec.Utility.Threading;
 using SeldeTec.Utility.Serialization.Streaming;
 using SeldeTec.Utility.Monitoring;
-using SeldeTec.Utility.Graphics;
-using SeldeTec.Utility.Extensions;
 using SeldeTec.FeedCore.NodeTree;
 using SeldeTec.FeedCore.Journaling;
 using SeldeTec.Syncro.Common;
@@ -207,16 +205,6 @@ namespace SeldeTec.Syncro
 		private ServerSyncTriggerPolicy _syncTrigger;
 
 		/// <summary>
-		/// the user's syncro user name
-		/// </summary>
-		private string _username;
-
-		/// <summary>
-		/// hash copy of the user's password to prevent it being stored in memory whole
-		/// </summary>
-		private Guid _passwordHash;
-
-		/// <summary>
 		/// the root node we are operating on
 		/// </summary>
 		private RootNode _rootNode;
@@ -278,8 +266,8 @@ namespace SeldeTec.Syncro
 			if (rootNode == null)
 				throw new ArgumentNullException("settings.RootNode");
 
-			// Only the settings username is checked here; the Username property on this class is
-			// separate and starts null.
+			// Only the settings username is checked here; the Username property later reads and
+			// writes the same settings.
 			if (settings.Username == null || settings.Username == String.Empty)
 				throw new ArgumentNullException("Synchronization username must be set.");
 
@@ -389,7 +377,7 @@ namespace SeldeTec.Syncro
 			// TreeItemChanged.
 			case ClearJournalOf.TreeItemsOnly:
 				// filter to only include removable items in the new journal.
-				var journalSr = new SyncRequest();
+				var journalSr = new SyncRequest() { ChangeList = new ChangeList() };
 				// Reads the journal collapsed to the latest priority and news state per id, so
 				// duplicates are gone from the rewritten journal.
 				this.GenerateChangesList(journalSr.ChangeList);
@@ -729,21 +717,21 @@ namespace SeldeTec.Syncro
 
 		public string Username
 		{
-			get { return _username; }
+			get { return this._settings.Username; }
 			set
 			{
 				// Null is rejected; an empty string is accepted.
 				if (value == null)
 					throw new ArgumentNullException("value");
 
-				this._username = value;
+				this._settings.Username = value;
 			}
 		}
 
 		public Guid PasswordHash
 		{
-			get { return _passwordHash; }
-			set { this._passwordHash = value; }
+			get { return this._settings.PasswordHash; }
+			set { this._settings.PasswordHash = value; }
 		}
 
 		public void Dispose()
@@ -794,8 +782,8 @@ namespace SeldeTec.Syncro
 				{
 					switch (existing.ChangeType)
 					{
-					case ChangeType.Add:
-						if (tic.ChangeType == ChangeType.Remove)
+					case ChangeType.Added:
+						if (tic.ChangeType == ChangeType.Removed)
 						{
 							// Works through the removed item and its descendants without
 							// recursion.
@@ -855,7 +843,7 @@ namespace SeldeTec.Syncro
 
 		/// <summary>
 		/// Applies the shared subscription fields, then the V2 settings. The integer codes map 1 to
-		/// High, 2 to Low, 3 to Ignore, and anything else to None.
+		/// High, 2 to Medium, 3 to Low, and anything else to Auto.
 		/// </summary>
 		private void SyncSubscriptionItemV2(NodeMap nodeMap, SubscriptionChangedV2 changedItem)
 		{
@@ -868,34 +856,34 @@ namespace SeldeTec.Syncro
 					sn.UserPrioritySetting = Priority.High;
 					break;
 				case 2:
-					sn.UserPrioritySetting = Priority.Low;
+					sn.UserPrioritySetting = Priority.Medium;
 					break;
 				case 3:
-					sn.UserPrioritySetting = Priority.Ignore;
+					sn.UserPrioritySetting = Priority.Low;
 					break;
 				case 0:
-					sn.UserPrioritySetting = Priority.None;
+					sn.UserPrioritySetting = Priority.Auto;
 					break;
 				default:
-					sn.UserPrioritySetting = Priority.None;
+					sn.UserPrioritySetting = Priority.Auto;
 					break;
 				}
 
-				// 0 maps to Browser, 1 to Summary, 2 to Native; unknown values fall back to
-				// Browser.
+				// 0 maps to AutoDetect, 1 to ArticleOnly, 2 to WebsiteVersion; unknown values fall
+				// back to AutoDetect.
 				switch (changedItem.ContentDisplayStyle)
 				{
 				case 0:
-					sn.ContentDisplayStyle = ContentDisplayStyle.Browser;
+					sn.ContentDisplayStyle = ContentDisplayStyle.AutoDetect;
 					break;
 				case 1:
-					sn.ContentDisplayStyle = ContentDisplayStyle.Summary;
+					sn.ContentDisplayStyle = ContentDisplayStyle.ArticleOnly;
 					break;
 				case 2:
-					sn.ContentDisplayStyle = ContentDisplayStyle.Native;
+					sn.ContentDisplayStyle = ContentDisplayStyle.WebsiteVersion;
 					break;
 				default:
-					sn.ContentDisplayStyle = ContentDisplayStyle.Browser;
+					sn.ContentDisplayStyle = ContentDisplayStyle.AutoDetect;
 					break;
 				}
 
@@ -930,7 +918,7 @@ namespace SeldeTec.Syncro
 		{
 			SubscriptionNode subscriptionNode;
 			nodeMap.Subscriptions.TryGetValue(changedItem.Id, out subscriptionNode);
-			if (subscriptionNode == null && changedItem.ChangeType == ChangeType.Remove)
+			if (subscriptionNode == null && changedItem.ChangeType == ChangeType.Removed)
 			{
 				// A remove for a subscription that is not present asserts in debug builds and is
 				// ignored.
@@ -943,14 +931,14 @@ namespace SeldeTec.Syncro
 			{
 				// Detaches the node when it is removed or its parent changes; it is re-added under
 				// the new parent below.
-				if (changedItem.ChangeType == ChangeType.Remove || subscriptionNode.Parent.Id != changedItem.ParentNode)
+				if (changedItem.ChangeType == ChangeType.Removed || subscriptionNode.Parent.Id != changedItem.ParentNode)
 				{
 					((FolderNode)subscriptionNode.Parent).Children.Remove(subscriptionNode);
 					insert = true;
 				}
 			}
 
-			if (changedItem.ChangeType == ChangeType.Remove)
+			if (changedItem.ChangeType == ChangeType.Removed)
 			{
 				return null; // item to remove is removed...
 			}
@@ -999,7 +987,7 @@ namespace SeldeTec.Syncro
 		{
 			FolderNode folder;
 			nodeMap.Folders.TryGetValue(changedItem.Id, out folder);
-			if (folder == null && changedItem.ChangeType == ChangeType.Remove)
+			if (folder == null && changedItem.ChangeType == ChangeType.Removed)
 			{
 				// A remove for a folder that is not present asserts in debug builds and is
 				// ignored.
@@ -1010,13 +998,13 @@ namespace SeldeTec.Syncro
 			// The root has no parent and is never removed here.
 			if (folder != null && folder.Parent != null)
 			{
-				if (changedItem.ChangeType == ChangeType.Remove || folder.Parent.Id != changedItem.ParentNode)
+				if (changedItem.ChangeType == ChangeType.Removed || folder.Parent.Id != changedItem.ParentNode)
 				{
 					((FolderNode)folder.Parent).Children.Remove(folder);
 				}
 			}
 
-			if (changedItem.ChangeType == ChangeType.Remove)
+			if (changedItem.ChangeType == ChangeType.Removed)
 				return; // item already removed...
 
 			if (folder == null)
@@ -1421,7 +1409,7 @@ namespace SeldeTec.Syncro
 				// write all the changes directly now
 				// unless the journal is empty or this is not a normal sync.
 				// If this is the case just go straight to the queued service sync.
-				if (this.JournalingStreamer.Stream.Length > 0 && e.SyncType == ServerSyncTriggerPolicy.SyncType.Normal)
+				if (this.JournalingStreamer.Stream.Length > 0 && e.SyncType == SyncType.AppGeneral)
 				{
 					// Called while the lock is held; Monitor is re-entrant, so
 					// SynchroniseWithServer's lock does not deadlock.
@@ -1798,17 +1786,17 @@ namespace SeldeTec.Syncro
 			psc.Id = item.Id;
 			psc.VersionUpdated = this._rootNode.SyncVersion;
 
-			if (BitSet(fieldChanged, SubscriptionNode.PriorityFieldChanged.PointsLocal))
+			if (BitSet(fieldChanged, SubscriptionNode.PriorityFieldChanged.AccumulatedPointsLocal))
 			{
 				psc.AccumulatedPointsLocal = item.AccumulatedPointsLocal;
 			}
 
-			if (BitSet(fieldChanged, SubscriptionNode.PriorityFieldChanged.PointsServer))
+			if (BitSet(fieldChanged, SubscriptionNode.PriorityFieldChanged.AccumulatedPointsServer))
 			{
 				psc.AccumulatedPointsServer = item.AccumulatedPointsServer;
 			}
 
-			if (BitSet(fieldChanged, SubscriptionNode.PriorityFieldChanged.ArticlesPublished))
+			if (BitSet(fieldChanged, SubscriptionNode.PriorityFieldChanged.ArticlesPublishedCount))
 			{
 				psc.ArticlesPublished = item.ArticlesPublishedCount;
 			}
@@ -2303,7 +2291,7 @@ namespace SeldeTec.Syncro
 									  IncludeNodeType.Folders |
 									  IncludeNodeType.Subscriptions |
 									  IncludeNodeType.NewsItems |
-									  IncludeNodeType.Tags);
+									  IncludeNodeType.TaggedItems);
 			this.RemoveServerSentItemsFromMap(nodeMap);
 
 			// remove all the folders from the UI that denote they are not
@@ -2365,7 +2353,7 @@ namespace SeldeTec.Syncro
 			// This builds a new map after the removals, so only items that survived them remain.
 			var nodeMap = new NodeMap(this._rootNode,
 				IncludeNodeType.Folders | IncludeNodeType.Subscriptions | IncludeNodeType.NewsItems |
-				IncludeNodeType.Tags);
+				IncludeNodeType.TaggedItems);
 
 			this.RemoveServerSentItemsFromMap(nodeMap);
 
@@ -2390,7 +2378,7 @@ namespace SeldeTec.Syncro
 				if (item.ArticlesPublishedCount > 0 || item.AccumulatedPointsLocal > 0)
 				{
 					var itemsToWrite = new List<VersionedItem>();
-					this.GenPriorityInfoChanged(item, SubscriptionNode.PriorityFieldChanged.AllLocalAndPubCount, itemsToWrite);
+					this.GenPriorityInfoChanged(item, SubscriptionNode.PriorityFieldChanged.AccumulatedPointsLocal | SubscriptionNode.PriorityFieldChanged.ArticlesPublishedCount, itemsToWrite);
 					foreach (var item2 in itemsToWrite)
 					{
 						sw.Write(item2);
@@ -2419,7 +2407,7 @@ namespace SeldeTec.Syncro
 
 			foreach (var tagInfo in nodeMap.Tags.Values)
 			{
-				sw.Write(new TaggedItemChanged.TagAdded(tagInfo.TagName, tagInfo.SyncVersion));
+				sw.Write<VersionedItem>(new TaggedItemChanged.TagAdded(tagInfo.TagName, tagInfo.SyncVersion));
 			}
 
 			return countWritten > 0;
@@ -2554,16 +2542,16 @@ namespace SeldeTec.Syncro
 			switch (eventType)
 			{
 			case FeedNode.EventType.Deleted:
-				changeType = ChangeType.Remove;
+				changeType = ChangeType.Removed;
 				break;
 			case FeedNode.EventType.Dirtied:
-				changeType = ChangeType.Edit;
+				changeType = ChangeType.Changed;
 				break;
 			case FeedNode.EventType.Inserted:
-				changeType = ChangeType.Add;
+				changeType = ChangeType.Added;
 				break;
 			default:
-				changeType = ChangeType.Edit;
+				changeType = ChangeType.Changed;
 				returnedValue = false;
 				break;
 			}
@@ -2583,8 +2571,8 @@ namespace SeldeTec.Syncro
 			case NewsItemChanged.State.Unread:
 				newsItemState = ReadState.Unread;
 				break;
-			case NewsItemChanged.State.Deleted:
-				newsItemState = ReadState.Delete;
+			case NewsItemChanged.State.Updated:
+				newsItemState = ReadState.Updated;
 				break;
 			// Unknown states return false, so callers leave the local state unchanged.
 			default:

@@ -6,7 +6,7 @@ namespace SeldeTec.Utility.Net
 {
     /// <summary>
     /// A process-wide throttle of network operations: an operation opens a context with its
-    /// priority and waits until no context of a higher priority is open and fewer than
+    /// priority and waits until no operation of a higher priority is running and fewer than
     /// <see cref="MaxRunning"/> operations are running.
     /// </summary>
     public static class AppNetOps
@@ -71,7 +71,7 @@ namespace SeldeTec.Utility.Net
                         return false;
                     foreach (var other in _open)
                     {
-                        if (other._priority > _priority)
+                        if (other._running && other._priority > _priority)
                             return false;
                     }
                     _running = true;
