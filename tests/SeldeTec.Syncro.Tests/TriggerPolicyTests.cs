@@ -20,7 +20,7 @@ namespace SeldeTec.Syncro.Tests
 		/// <summary>
 		/// The path the operating system's network event takes.
 		/// </summary>
-		static void SetConnected(bool connected)
+		internal static void SetConnected(bool connected)
 		{
 			typeof(ConnectivityState).GetMethod("SetConnected", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { connected });
 		}
@@ -43,7 +43,7 @@ namespace SeldeTec.Syncro.Tests
 			thread.Start();
 		}
 
-		static void OnUiThread(Action body)
+		internal static void OnUiThread(Action body)
 		{
 			Exception failure = null;
 			var done = new ManualResetEventSlim();
@@ -67,7 +67,7 @@ namespace SeldeTec.Syncro.Tests
 		/// <summary>
 		/// Runs the message loop until done is true; fails after the given seconds.
 		/// </summary>
-		static void Pump(Func<bool> done, double seconds)
+		internal static void Pump(Func<bool> done, double seconds)
 		{
 			DateTime until = DateTime.Now.AddSeconds(seconds);
 			while (!done())
