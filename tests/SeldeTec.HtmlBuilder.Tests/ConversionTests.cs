@@ -66,11 +66,11 @@ namespace SeldeTec.HtmlBuilder.Tests
 		[Fact]
 		public void MakeLinksAbsoluteResolvesAgainstBase ()
 		{
-			XmlDocument doc = Load ("<div><a href=\"../b/c.html\">x</a><a href=\"/r\">r</a><p><img src=\"'i.png'\" /></p><a href=\"http://o/\">o</a></div>");
+			XmlDocument doc = Load ("<div><a href=\"../b/c.html\">x</a><a href=\"/docs/a.html\">r</a><p><img src=\"'i.png'\" /></p><a href=\"http://o/\">o</a></div>");
 
 			XHtmlUtility.MakeLinksAbsolute (doc, new Uri ("http://h/a/index.html"));
 
-			Assert.Equal ("<div><a href=\"http://h/b/c.html\">x</a><a href=\"http://h/r\">r</a><p><img src=\"http://h/a/i.png\" /></p><a href=\"http://o/\">o</a></div>", doc.OuterXml);
+			Assert.Equal ("<div><a href=\"http://h/b/c.html\">x</a><a href=\"http://h/docs/a.html\">r</a><p><img src=\"http://h/a/i.png\" /></p><a href=\"http://o/\">o</a></div>", doc.OuterXml);
 		}
 
 		[Fact]

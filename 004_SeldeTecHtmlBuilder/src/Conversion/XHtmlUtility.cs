@@ -282,14 +282,16 @@ namespace SeldeTec.HtmlBuilder.Conversion
                         Uri offering;
                         // Relative values resolve against baseUri by standard URI resolution, so
                         // "../x" climbs one level from the base path. An unquoted value that is
-                        // already absolute is left as written.
-                        if (Uri.TryCreate(href, UriKind.RelativeOrAbsolute, out offering))
+                        // already absolute is left as written. A value is tried as relative first,
+                        // so that "/x" is not taken for a file path.
+                        if (Uri.TryCreate(href, UriKind.Relative, out offering))
                         {
-                            if (!offering.IsAbsoluteUri)
-                            {
-                                offering = new Uri(baseUri, offering);
-                                valid = true;
-                            }
+                            offering = new Uri(baseUri, offering);
+                            valid = true;
+                        }
+                        else
+                        {
+                            Uri.TryCreate(href, UriKind.Absolute, out offering);
                         }
 
                         if (valid && offering.IsAbsoluteUri)
