@@ -19,7 +19,15 @@ namespace ExcelExample
             List<string> lines = new List<string>();
             if (args.Length == 3 && args[1] == "--csv")
             {
-                lines.AddRange(File.ReadAllLines(args[2]));
+                try
+                {
+                    lines.AddRange(File.ReadAllLines(args[2]));
+                }
+                catch (IOException e)
+                {
+                    Console.WriteLine("{0}: {1}", e.GetType().Name, e.Message);
+                    return 1;
+                }
             }
             else if (args.Length >= 2 && args[1] != "--csv")
             {

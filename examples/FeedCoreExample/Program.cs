@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Xml;
+using SeldeTec.FeedCore;
 using SeldeTec.FeedCore.NodeTree;
 using SeldeTec.FeedCore.Readers;
 using SeldeTec.Utility.Serialization.Streaming;
@@ -29,7 +31,16 @@ namespace FeedCoreExample
             foreach (string file in args)
             {
                 string path = Path.GetFullPath(file);
-                Channel channel = FeedReader.Read(new Uri(path));
+                Channel channel;
+                try
+                {
+                    channel = FeedReader.Read(new Uri(path));
+                }
+                catch (Exception e) when (e is ParseException || e is XmlException || e is IOException)
+                {
+                    Console.WriteLine("{0}: {1}: {2}", file, e.GetType().Name, e.Message);
+                    return 1;
+                }
                 SubscriptionNode subscription = new SubscriptionNode
                 {
                     XmlLink = new Uri(path),

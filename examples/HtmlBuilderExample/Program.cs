@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Xml;
+using SeldeTec.Evaluator;
 using SeldeTec.Evaluator.Types;
 using SeldeTec.HtmlBuilder;
 using SeldeTec.HtmlBuilder.Conversion;
@@ -43,7 +45,16 @@ namespace HtmlBuilderExample
 			}
 
 			XHtmlConverter converter = new XHtmlConverter();
-			string page = new Builder( File.ReadAllText( args[ 0 ] ), new VariableResolver( variables ), converter ).Build();
+			string page;
+			try
+			{
+				page = new Builder( File.ReadAllText( args[ 0 ] ), new VariableResolver( variables ), converter ).Build();
+			}
+			catch( Exception e ) when( e is InvalidOperationException || e is XmlException || e is IOException || e is EvaluatorException )
+			{
+				Console.WriteLine( "{0}: {1}: {2}", args[ 0 ], e.GetType().Name, e.Message );
+				return 1;
+			}
 			Console.WriteLine( page );
 			Console.WriteLine( "--- plain text ---" );
 			Console.WriteLine( new PlainTextConverter( converter ).Apply( page ) );
