@@ -23,7 +23,7 @@ namespace ExcelExportLib.Tests
         public void WritesWorkbookWithStylesRowsAndCells()
         {
             CultureInfo culture = Thread.CurrentThread.CurrentCulture;
-            Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("en-US");
             string path = Path.GetTempFileName();
             try
             {
@@ -45,7 +45,7 @@ namespace ExcelExportLib.Tests
                 row.AddCell("Mono & co");
                 row.AddCell(42L);
                 row.AddCell(12.5, true);
-                row.AddCell(eDateType.Date, new DateTime(2024, 1, 2, 9, 5, 0));
+                row.AddCell(eDateType.Date, new DateTime(2024, 1, 2, 14, 5, 0));
                 table.AddRow(5).AddCell(2, new ExcelCell(1.5));
                 ExcelCell placed = table.AddRow(new ExcelCellPosition(5, 4), new ExcelCell("x"));
                 table.AddRow(new ExcelCellPosition(6, 1), new ExcelCell("y"));
@@ -84,7 +84,7 @@ namespace ExcelExportLib.Tests
 
                 cells = rows[1].Elements(ss + "Cell").ToArray();
                 Assert.Equal(new[] { "String", "Number", "String", "DateTime" }, cells.Select(c => Attr(c.Element(ss + "Data"), "Type")));
-                Assert.Equal(new[] { "Mono & co", "42", "12.5%", "2024-01-02T09:05:00" }, cells.Select(c => c.Element(ss + "Data").Value));
+                Assert.Equal(new[] { "Mono & co", "42", "12.5%", "2024-01-02T14:05:00" }, cells.Select(c => c.Element(ss + "Data").Value));
                 Assert.Equal("Date", Attr(cells[3], "StyleID"));
 
                 cells = rows[2].Elements(ss + "Cell").ToArray();
@@ -95,6 +95,30 @@ namespace ExcelExportLib.Tests
             finally
             {
                 Thread.CurrentThread.CurrentCulture = culture;
+                File.Delete(path);
+            }
+        }
+
+        [Fact]
+        public void RowsAndCellsAreWrittenInIndexOrder()
+        {
+            string path = Path.GetTempFileName();
+            try
+            {
+                ExcelTable table = new ExcelTable();
+                table.AddRow(3).AddCell(2, new ExcelCell("b"));
+                table.AddRow(1);
+                table.GetRowAtIndex(3).AddCell(1, new ExcelCell("a"));
+                ExcelWorkbook workbook = new ExcelWorkbook();
+                workbook.tables.Add(table);
+                workbook.Save(path);
+
+                XElement[] rows = XDocument.Load(path).Root.Element(ss + "Worksheet").Element(ss + "Table").Elements(ss + "Row").ToArray();
+                Assert.Equal(new[] { "1", "3" }, rows.Select(r => Attr(r, "Index")));
+                Assert.Equal(new[] { "1", "2" }, rows[1].Elements(ss + "Cell").Select(c => Attr(c, "Index")));
+            }
+            finally
+            {
                 File.Delete(path);
             }
         }

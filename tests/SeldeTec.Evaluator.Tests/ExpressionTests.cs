@@ -95,6 +95,7 @@ namespace SeldeTec.Evaluator.Tests
 		[InlineData ("(item.Name).Substring(1, 2)", "ee")]
 		[InlineData ("int.MaxValue", int.MaxValue)]
 		[InlineData ("string.Concat(\"a\", \"b\")", "ab")]
+		[InlineData ("item.Name.Equals(null)", false)]
 		[InlineData ("System.Math.Max(2, 3)", 3)]
 		[InlineData ("System.Math.E", Math.E)]
 		public void ConditionalsAndMembers (string text, object expected)

@@ -494,7 +494,7 @@ namespace SeldeTec.Evaluator.Parsing
         }
 
         /// <summary>
-        /// Parse-time types in argument order. A null literal argument contributes a null entry.
+        /// Parse-time types in argument order. A null literal argument contributes object.
         /// </summary>
         protected Type[] GetArgumentTypes(List<Node> argumentNodes)
         {
@@ -502,7 +502,7 @@ namespace SeldeTec.Evaluator.Parsing
 
             for (int i = 0; i < argumentNodes.Count; i++)
             {
-                argumentTypes[i] = argumentNodes[i].ResultType;
+                argumentTypes[i] = argumentNodes[i].ResultType ?? typeof(object);
             }
 
             return argumentTypes;

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System;
+using System.Linq;
 using System.Xml.Serialization;
 using System.Xml.Schema;
 using System.Xml;
@@ -144,7 +145,7 @@ namespace ExcelExportLib
             // Index is written for every row and cell, so gaps left by skips or by explicit
             // indices are kept in the output.
             writer.WriteAttributeString("ss", "Index", null, index.ToString());
-            foreach (ExcelCell ec in this.cells)
+            foreach (ExcelCell ec in this.cells.OrderBy(c => c.index))
             {
                 writer.WriteStartElement("Cell");
                 ec.WriteXml(writer);

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System;
+using System.Linq;
 using System.Xml.Serialization;
 using System.Xml.Schema;
 using System.Xml;
@@ -7,8 +8,8 @@ using System.Xml;
 namespace ExcelExportLib
 {
     /// <summary>
-    /// A worksheet holding its columns and rows. Rows are written in the order they were added, not
-    /// sorted by index.
+    /// A worksheet holding its columns and rows. Rows are written sorted by index, whatever the
+    /// order they were added in.
     /// </summary>
     [XmlRoot("Worksheet")]
     public class ExcelTable : IXmlSerializable
@@ -160,7 +161,7 @@ namespace ExcelExportLib
                 writer.WriteEndElement();
             }
 
-            foreach (ExcelRow row in this.rows)
+            foreach (ExcelRow row in this.rows.OrderBy(r => r.index))
             {
                 writer.WriteStartElement("Row");
                 row.WriteXml(writer);

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Text;
 
 namespace ExcelExportLib
@@ -6,8 +7,7 @@ namespace ExcelExportLib
     public static class Utils
     {
         /// <summary>
-        /// Formats a date as yyyy-MM-ddT followed by the long time string of the current culture. A
-        /// one-digit hour is padded, so "9:05:00" becomes "09:05:00".
+        /// Formats a date as yyyy-MM-ddTHH:mm:ss, in 24-hour time whatever the current culture.
         /// </summary>
         public static string GetExcelDate(this DateTime date)
         {
@@ -18,7 +18,7 @@ namespace ExcelExportLib
             sb.Append("-");
             sb.Append(date.Day.ToString("00"));
             sb.Append("T");
-            string timeIndicator = date.ToLongTimeString();
+            string timeIndicator = date.ToString("HH:mm:ss", CultureInfo.InvariantCulture);
             if (timeIndicator.IndexOf(':') == 1) sb.Append('0');
             sb.Append(timeIndicator);
             return sb.ToString();

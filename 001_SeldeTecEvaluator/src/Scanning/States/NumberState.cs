@@ -63,10 +63,14 @@ namespace SeldeTec.Evaluator.Scanning.States
 			//
 			LiteralToken literalToken;
 			// "0x" followed by at least one character is parsed as a hex int. More than eight hex
-			// digits make int.Parse throw OverflowException instead of ScanException.
+			// digits do not fit and are a ScanException.
 			if (value.Length > 2 && value[0] == '0' && (value[1] == 'X' || value[1] == 'x'))
 			{
-				int hex = int.Parse (value.Substring (2), System.Globalization.NumberStyles.HexNumber);
+				int hex;
+				if (!int.TryParse (value.Substring (2), System.Globalization.NumberStyles.HexNumber, null, out hex))
+				{
+					throw new ScanException (String.Format ("Invalid integer literal '{0}'.", value), this.StartPosition, position - 1);
+				}
 				literalToken = new LiteralToken (hex, this.StartPosition, position - 1);
 			}
 			else
