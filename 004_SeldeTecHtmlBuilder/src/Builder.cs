@@ -19,8 +19,8 @@ namespace SeldeTec.HtmlBuilder
 	public class Builder : IBuilder
 	{
 		/// <summary>
-		/// Uses the XHTML 1.1 doctype; the converter is set after the chained constructor, so it is
-		/// only available through this overload.
+		/// Uses the XHTML 1.1 doctype and the given converter for raw tags; the other overload uses
+		/// a plain XHtmlConverter.
 		/// </summary>
 		public Builder( string template, Ev::Types.CompositeResolver resolver, XHtmlConverter xhtmlConverter ) : this( "<!DOCTYPE html PUBLIC \"-//W3C//DTD XHTML 1.1//EN\" \"http://www.w3.org/TR/xhtml11/DTD/xhtml11.dtd\">", template, resolver )
 		{
@@ -39,6 +39,7 @@ namespace SeldeTec.HtmlBuilder
 
 			this._docType = docType;
 			this._baseResolver = resolver;
+			this._xhtmlConverter = new XHtmlConverter();
 			this._xmlDoc = new XmlDocument();
 			// With no resolver, the DTD named in a template's doctype is never fetched during
 			// LoadXml.

@@ -64,6 +64,14 @@ namespace SeldeTec.HtmlBuilder.Tests
 		}
 
 		[Fact]
+		public void BuilderWithDocTypeConvertsRawTags ()
+		{
+			var builder = new Builder ("<!DOCTYPE html>", "<div><raw runat=\"server\">html</raw></div>", new TestResolver ().Add ("html", "<B>bold"));
+
+			Assert.Equal ("<!DOCTYPE html>" + Environment.NewLine + "<div><b>bold</b></div>", builder.Build ());
+		}
+
+		[Fact]
 		public void BuildEscapesAmpersandsAndQuotes ()
 		{
 			string template = "<p runat=\"server\" title=\"%%t%%\">a &amp; b &lt; c</p>";

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Text;
 using System.Xml;
@@ -27,9 +28,43 @@ namespace SeldeTec.HtmlBuilder.Tests
 		[InlineData ("<a href=http://x/y title=t>z</a>", "<a href=\"http://x/y\" title=\"t\">z</a>")]
 		[InlineData ("x <!-- a > b -->XYZ", "x XYZ")]
 		[InlineData ("x <!-- a >bZ", "x bZ")]
+		[InlineData ("x <!-- a < b -->XYZ", "x XYZ")]
+		[InlineData ("a <b and <i>x</i>", "a &lt;b and <i>x</i>")]
+		[InlineData ("<option selected value=2>two</option>", "<option value=\"2\">two</option>")]
 		public void XHtmlConverterMakesTagSoupWellFormed (string html, string xhtml)
 		{
 			Assert.Equal (xhtml, new XHtmlConverter ().Apply (html));
+		}
+
+		[Fact]
+		public void XmlAsciiWriterWritesOneReferencePerCharacter ()
+		{
+			var writer = new StringWriter ();
+			using (var xmlWriter = new XmlAsciiWriter (writer))
+				Load ("<p>\U0001F600 \u00e9</p>").WriteTo (xmlWriter);
+
+			Assert.Equal ("<p>&#128512; &#0233;</p>", writer.ToString ());
+		}
+
+		[Fact]
+		public void UpperCaseNamesMatchUnderTurkishCulture ()
+		{
+			CultureInfo culture = CultureInfo.CurrentCulture;
+			try
+			{
+				CultureInfo.CurrentCulture = new CultureInfo ("tr-TR");
+				XmlDocument doc = Load ("<div><SCRIPT>x()</SCRIPT><IFRAME /><IMG src=\"i.png\" /></div>");
+
+				XHtmlUtility.RemoveActiveElements (doc);
+				XHtmlUtility.MakeLinksAbsolute (doc, new Uri ("http://h/"));
+
+				Assert.Equal ("<div><IMG src=\"http://h/i.png\" /></div>", doc.OuterXml);
+				Assert.Equal ("<p title=\"t\">x<img src=\"i.png\" /></p>", new XHtmlConverter ().Apply ("<P TITLE=t>x<IMG SRC=i.png></P>"));
+			}
+			finally
+			{
+				CultureInfo.CurrentCulture = culture;
+			}
 		}
 
 		[Fact]
@@ -60,7 +95,7 @@ namespace SeldeTec.HtmlBuilder.Tests
 
 			XHtmlUtility.HighlightSearchTerms (doc, text => new[] { new Hit ("hit", 0, 5), new Hit ("hit", 7, 9) });
 
-			Assert.StartsWith ("<p><span class=\"hit\">abc</span>", doc.OuterXml);
+			Assert.Equal ("<p><span class=\"hit\">abc</span></p>", doc.OuterXml);
 		}
 
 		[Fact]
@@ -71,6 +106,16 @@ namespace SeldeTec.HtmlBuilder.Tests
 			XHtmlUtility.MakeLinksAbsolute (doc, new Uri ("http://h/a/index.html"));
 
 			Assert.Equal ("<div><a href=\"http://h/b/c.html\">x</a><a href=\"http://h/docs/a.html\">r</a><p><img src=\"http://h/a/i.png\" /></p><a href=\"http://o/\">o</a></div>", doc.OuterXml);
+		}
+
+		[Fact]
+		public void MakeLinksAbsoluteSkipsAnUnparsableQuotedLink ()
+		{
+			XmlDocument doc = Load ("<p><a href=\"'http://'\">x</a><img src=\"i.png\" /></p>");
+
+			XHtmlUtility.MakeLinksAbsolute (doc, new Uri ("http://h/"));
+
+			Assert.Equal ("<p><a href=\"'http://'\">x</a><img src=\"http://h/i.png\" /></p>", doc.OuterXml);
 		}
 
 		[Fact]

@@ -120,14 +120,14 @@ namespace SeldeTec.HtmlBuilder.Conversion
 							{
 								try
 								{
-									char c2;
+									int c2;
 									// "#x41" or "#65" both give 'A'; an unparsable number is
 									// dropped silently.
 									if( sb2.Length > 1 && ( sb2[ 1 ] == 'x' || sb2[ 1 ] == 'X' ) )
-										c2 = (char) int.Parse( sb2.ToString().Substring( 2 ), System.Globalization.NumberStyles.HexNumber );
+										c2 = int.Parse( sb2.ToString().Substring( 2 ), System.Globalization.NumberStyles.HexNumber );
 									else
-										c2 = (char) int.Parse( sb2.ToString().Substring( 1 ) );
-									sb.Append( c2 );
+										c2 = int.Parse( sb2.ToString().Substring( 1 ) );
+									sb.Append( char.ConvertFromUtf32( c2 ) );
 								}
 								catch {}
 							}

@@ -95,7 +95,7 @@ namespace SeldeTec.HtmlBuilder.Conversion
 									break;
 								i++;
 							}
-							string element = FixName( sinput.Substring( start, i - start ).ToLower().Trim(), false );
+							string element = FixName( sinput.Substring( start, i - start ).ToLowerInvariant().Trim(), false );
 							// A closing tag that was never opened is dropped; otherwise every open
 							// element above it is closed too, fixing misnested markup.
 							if( stack.Contains( element ) )
@@ -156,12 +156,12 @@ namespace SeldeTec.HtmlBuilder.Conversion
 							}
 							string rawText = sinput.Substring( start, i - start ).Trim();
 							// No closing '>' or an empty "<>" is kept as escaped text rather than
-							// markup.
+							// markup; a '<' that ended the scan is read again as a new tag.
 							if( !seenRightBracket || rawText.Length == 0 )
 							{
 								rawText = sinput.Substring( start, i - start );
 								output2.Append( SimpleEncode( "<" + rawText ) );
-								if( earlyBail )
+								if( earlyBail || ( i < sinput.Length && sinput[ i ] == '<' ) )
 									i--;
 							}
 							else
@@ -184,7 +184,7 @@ namespace SeldeTec.HtmlBuilder.Conversion
 										rawText += ">";
 									if( !rawText.EndsWith( quickDirective ) )
 									{
-										int eodLoc = sinput.IndexOf( quickDirective, i );
+										int eodLoc = sinput.IndexOf( quickDirective, caseDirective ? start : i );
 										if( eodLoc < 0 )
 										{
 											eodLoc = sinput.IndexOf( ">", i );
@@ -197,7 +197,7 @@ namespace SeldeTec.HtmlBuilder.Conversion
 								}
 								else if( names.Count > 0 && names[ 0 ].Name.Length > 0 && names[ 0 ].Name[ 0 ] != '?' )
 								{
-									string element = FixName( names[ 0 ].Name.ToLower(), false );
+									string element = FixName( names[ 0 ].Name.ToLowerInvariant(), false );
 									if( IsSingleTag( element ) )
 										selfTerminate = true;
 									// A new p directly inside an open p closes the earlier one, as
@@ -247,7 +247,7 @@ namespace SeldeTec.HtmlBuilder.Conversion
 									// parse as markup.
 									if( element == "script" )
 									{
-										int scriptEnd = sinput.IndexOf( "</script>", i, StringComparison.CurrentCultureIgnoreCase );
+										int scriptEnd = sinput.IndexOf( "</script>", i, StringComparison.OrdinalIgnoreCase );
 										if( scriptEnd > i )
 										{
 											string script = sinput.Substring( i + 1, scriptEnd - i - 1 );
@@ -515,6 +515,9 @@ namespace SeldeTec.HtmlBuilder.Conversion
 							output.Add( new Attribute( input, pointStart, pointEquals, pointEnd ) );
 							break;
 						}
+						// A bare word followed by another word is dropped; the new word starts here.
+						if( !char.IsWhiteSpace( input[ i ] ) && char.IsWhiteSpace( input[ i - 1 ] ) )
+							pointStart = i;
 						break;
 					case AttributeState.InPostAttribute:
 						if( IsQuote( input[ i ] ) )
@@ -568,7 +571,7 @@ namespace SeldeTec.HtmlBuilder.Conversion
 				{
 					// Without '=', pointEnd is inclusive, so the last character belongs to the
 					// name.
-					this.Name = input.Substring( pointStart, pointEnd - pointStart + 1 ).Trim().ToLower();
+					this.Name = input.Substring( pointStart, pointEnd - pointStart + 1 ).Trim().ToLowerInvariant();
 					this.Value = string.Empty;
 				}
 				else
@@ -616,7 +619,7 @@ namespace SeldeTec.HtmlBuilder.Conversion
 					this.Value = value2.ToString();
 				}
 				// Names are cut to 50 characters.
-				this.Name = FixName( this.Name, pointStart == 0 ).ToLower();
+				this.Name = FixName( this.Name, pointStart == 0 ).ToLowerInvariant();
 				if( this.Name.Length > 50 )
 					this.Name = this.Name.Substring( 0, 50 );
 			}

@@ -74,9 +74,14 @@ namespace SeldeTec.HtmlBuilder.Conversion
                         int firstCharacter = details.FirstCharacter;
                         int lastCharacter = details.LastCharacter;
                         // Clamping keeps Substring in bounds: on a 10-character text, 5–99 becomes
-                        // 5–9 and a start of -3 becomes 0. The end is never below the start.
+                        // 5–9 and a start of -3 becomes 0. The end is never below the start. A range
+                        // that clamps onto text already written, as 12–15 after 0–9, is skipped.
                         firstCharacter = Math.Min(Math.Max(0, firstCharacter), originalText.Length - 1);
                         lastCharacter = Math.Min(Math.Max(firstCharacter, lastCharacter), originalText.Length - 1);
+                        if (currentPosition > lastCharacter)
+                        {
+                            continue;
+                        }
                         if (currentPosition < firstCharacter)
                         {
                             insertNode = AddSpan(insertNode, beforeNode, originalText.Value.Substring(currentPosition, (firstCharacter - currentPosition)), null);
@@ -106,6 +111,10 @@ namespace SeldeTec.HtmlBuilder.Conversion
                         int lastCharacter = details.LastCharacter;
                         firstCharacter = Math.Min(Math.Max(0, firstCharacter), originalText.Length - 1);
                         lastCharacter = Math.Min(Math.Max(firstCharacter, lastCharacter), originalText.Length - 1);
+                        if (currentPosition > lastCharacter)
+                        {
+                            continue;
+                        }
                         if (currentPosition < firstCharacter)
                         {
                             insertNode = AddXmlText(insertNode, originalText, originalText.Value.Substring(currentPosition, (firstCharacter - currentPosition)));
@@ -249,7 +258,7 @@ namespace SeldeTec.HtmlBuilder.Conversion
             foreach (XmlNode subNode in xmlNode.ChildNodes)
             {
                 string attName = null;
-                switch (subNode.Name.ToLower())
+                switch (subNode.Name.ToLowerInvariant())
                 {
                     case "a":
                         {
@@ -294,7 +303,7 @@ namespace SeldeTec.HtmlBuilder.Conversion
                             Uri.TryCreate(href, UriKind.Absolute, out offering);
                         }
 
-                        if (valid && offering.IsAbsoluteUri)
+                        if (valid && offering != null && offering.IsAbsoluteUri)
                         {
                             // AbsoluteUri is the escaped form, so the written value may differ in
                             // escaping from the input.
@@ -321,7 +330,7 @@ namespace SeldeTec.HtmlBuilder.Conversion
 
             foreach (XmlNode test in xmlNode.ChildNodes)
             {
-                switch (test.Name.ToLower())
+                switch (test.Name.ToLowerInvariant())
                 {
                     case "iframe":
                     case "embed":

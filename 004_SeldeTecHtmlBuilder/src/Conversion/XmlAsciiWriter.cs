@@ -46,15 +46,15 @@ namespace SeldeTec.HtmlBuilder.Conversion
 		public override void WriteString( string text )
 		{
 			StringBuilder text2 = new StringBuilder();
-			foreach( char c in text )
-				if( c > 0x7f )
+			for( int i = 0; i < text.Length; i++ )
+				if( text[ i ] > 0x7f )
 				{
-					// Example: 'é' (233) is written as "&#0233;".
-					string cc = string.Format( "&#{0:0000};", (int) c );
+					// Example: 'é' (233) is written as "&#0233;"; a surrogate pair is one reference.
+					string cc = string.Format( "&#{0:0000};", char.IsSurrogatePair( text, i ) ? char.ConvertToUtf32( text, i++ ) : (int) text[ i ] );
 					text2.Append( cc );
 				}
 				else
-					switch( c )
+					switch( text[ i ] )
 					{
 						case '<':
 							text2.Append( "&lt;" );
@@ -69,7 +69,7 @@ namespace SeldeTec.HtmlBuilder.Conversion
 							text2.Append( "&quot;" );
 							break;
 						default:
-							text2.Append( c );
+							text2.Append( text[ i ] );
 							break;
 					}
 			// WriteRaw skips the base escaping, so the markup characters are escaped above.

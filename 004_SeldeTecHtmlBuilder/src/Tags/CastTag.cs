@@ -37,9 +37,9 @@ namespace SeldeTec.HtmlBuilder.Tags
             Type type = resolver.Resolve(typeName);
             Expression expression = new Expression(name, resolver);
             object value = expression.Evaluate<object>();
-            // A null value throws here from GetType. A value that does not match the type drops
-            // the tag and all its children.
-            if (type.IsAssignableFrom(value.GetType()))
+            // A null value, or a value that does not match the type, drops the tag and all its
+            // children.
+            if (value != null && type.IsAssignableFrom(value.GetType()))
             {
                 // The variable is added to a copy, so it is visible to this tag's children only,
                 // not to siblings or the caller.
