@@ -181,6 +181,48 @@ namespace SeldeTec.FeedCore.Tests
 			Assert.Equal (new Uri ("http://example.com/i"), rss.Items[0].Link);
 		}
 
+		[Fact]
+		public void AtomEntrySourceDoesNotOverwriteTheEntry ()
+		{
+			var channel = Read ("<feed xmlns=\"http://www.w3.org/2005/Atom\"><title>A</title>" +
+				"<entry><id>1</id><title>One</title><source><id>src</id><title>Source</title><link href=\"http://src.example.org/\"/></source></entry>" +
+				"<entry><id>2</id><title>Two</title><source><id>src</id><title>Source</title></source></entry></feed>");
+
+			Assert.Equal (new[] { "One", "Two" }, channel.Items.ConvertAll (i => i.Title));
+			Assert.Equal (StringToGuidEncoder.OneOffEncode ("2"), channel.Items[1].UniqueIdentifier);
+			Assert.Null (channel.Items[0].Link);
+		}
+
+		[Fact]
+		public void ReadsAtomWithAPrefixedNamespace ()
+		{
+			var channel = Read ("<a:feed xmlns:a=\"http://www.w3.org/2005/Atom\"><a:title>Prefixed</a:title>" +
+				"<a:link href=\"http://example.org/\"/><a:author><a:name>John</a:name></a:author></a:feed>");
+
+			Assert.Equal ("Prefixed", channel.Title);
+			Assert.Equal ("John", channel.Author);
+			Assert.Equal (new Uri ("http://example.org/"), channel.Link);
+		}
+
+		[Fact]
+		public void AtomHtmlTitlesAreReadAsText ()
+		{
+			var channel = Read ("<feed xmlns=\"http://www.w3.org/2005/Atom\"><title type=\"html\">&lt;b&gt;Tom&lt;/b&gt; &amp;amp; Jerry</title>" +
+				"<entry><id>1</id><title type=\"text/html\">&lt;em&gt;Hi&lt;/em&gt; there</title></entry></feed>");
+
+			Assert.Equal ("Tom & Jerry", channel.Title);
+			Assert.Equal ("Hi there", channel.Items[0].Title);
+		}
+
+		[Fact]
+		public void RdfItemLinkWithoutSchemeIsTakenAsHttp ()
+		{
+			var channel = Read ("<rdf:RDF " + RdfNs + "><channel><title>R</title></channel>" +
+				"<item><title>I</title><link>www.example.org/i</link></item></rdf:RDF>");
+
+			Assert.Equal (new Uri ("http://www.example.org/i"), channel.Items[0].Link);
+		}
+
 		[Theory]
 		[InlineData ("<html><body/></html>")]
 		[InlineData ("<nothing/>")]

@@ -53,6 +53,35 @@ namespace SeldeTec.FeedCore.Tests
 		}
 
 		[Fact]
+		public void MoveWithinAFolderReportsTheOldNextSibling ()
+		{
+			var root = new RootNode ();
+			var folder = new FolderNode { Id = Guid.NewGuid (), Title = "News" };
+			root.Children.Add (folder);
+			SubscriptionNode a = Subscription ("A"), b = Subscription ("B"), c = Subscription ("C");
+			folder.Children.AddRange (new[] { a, b, c });
+			var moves = new List<FeedNode.FeedMovedEventArgs> ();
+			root.FeedNodeChanged += (sender, e) => moves.AddRange (new[] { e }.OfType<FeedNode.FeedMovedEventArgs> ());
+
+			folder.MoveIntoThisFolder (b, null);
+
+			Assert.Equal (new[] { "B", "A", "C" }, Titles (folder));
+			Assert.Same (c, moves.Single ().OldPriorSibling);
+		}
+
+		[Fact]
+		public void ItemsTakeTheShareStateOfTheirSubscription ()
+		{
+			SubscriptionNode sub = Subscription ("Private");
+			sub.Shared = false;
+			NewsFeedItemNode item = Item ("Story");
+
+			sub.NewsItems.Add (item);
+
+			Assert.False (item.IsShared);
+		}
+
+		[Fact]
 		public void UnsharedFolderRefusesSharedNodes ()
 		{
 			var root = new RootNode ();

@@ -139,6 +139,9 @@ namespace SeldeTec.FeedCore.NodeTree
             // InternalList is used so no Deleted/Inserted events fire; the whole move is reported
             // once by OnFeedMoved.
             oldParent.Children.InternalList.Remove(feedNode);
+            // The node now occupying oldIndex in the old parent was its next sibling; null when it
+            // was last. It is taken before the insertion below can shift the old parent's list.
+            FeedNode oldNextSibling = oldIndex >= oldParent.Children.Count ? null : oldParent.Children[oldIndex];
             if (insertAfter == null)
             {
                 // With no insertAfter the node goes to the front of this folder.
@@ -160,9 +163,6 @@ namespace SeldeTec.FeedCore.NodeTree
                 Children.InternalList.Insert(newInsertAfterIndex + 1, feedNode);
             }
             feedNode.Parent = this;
-            // The node now occupying oldIndex in the old parent was its next sibling; null when it
-            // was last.
-            FeedNode oldNextSibling = oldIndex >= oldParent.Children.Count ? null : oldParent.Children[oldIndex];
             OnFeedMoved(this, insertAfter, feedNode, oldParent, oldNextSibling);
         }
 

@@ -69,13 +69,9 @@ namespace SeldeTec.FeedCore.NodeTree
 			get { return base.Parent; }
 			protected internal set
 			{
-				// Problem... this isn't set during construction, and I don't really want
-				// it to be because we don't have enough information to know what it should
-				// really be -- construction would likely be:
-				// new NewsFeedItemNode{Parent = sub}, but then we wouldn't have it during
-				// our check below.
-				if (value != null && this.ParentSubscription != null)
-					_shared = this.ParentSubscription.Shared;
+				// The shared flag follows the new parent subscription, not the old parent.
+				if (value is SubscriptionNode)
+					_shared = ((SubscriptionNode)value).Shared;
 
 				base.Parent = value;
 			}
@@ -89,8 +85,7 @@ namespace SeldeTec.FeedCore.NodeTree
 			}
 			set
 			{
-				// Assigning here bypasses the Parent override above, so IsShared is not refreshed.
-				base.Parent = value; 
+				this.Parent = value;
 			}
 		}
 

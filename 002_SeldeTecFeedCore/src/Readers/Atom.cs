@@ -1,6 +1,8 @@
 using System;
 using SeldeTec.Utility;
 using System.Xml;
+using System.Text.RegularExpressions;
+using System.Web;
 using SeldeTec.Utility.Security;
 
 namespace SeldeTec.FeedCore.Readers
@@ -91,7 +93,7 @@ namespace SeldeTec.FeedCore.Readers
                             if (reader.Depth == 1)
                             {
                                 // child elements of feed
-                                switch (reader.Name.ToLower())
+                                switch (reader.LocalName.ToLower())
                                 {
                                     case "title":
                                         {
@@ -316,7 +318,7 @@ namespace SeldeTec.FeedCore.Readers
                 // The continue statements skip the reader advance at the bottom because each case
                 // has already moved the reader.
                 if (reader.Depth == entryTagDepth + 1
-                    ||
+                    &&
                     reader.NodeType == XmlNodeType.Element)
                 {
                     if (namespaces.CurrentNamespaceIs(namespaces.Base)
@@ -413,7 +415,7 @@ namespace SeldeTec.FeedCore.Readers
         #region ReadRichContent
         /// <summary>
         /// Reads a text construct and converts it: Text to Xhtml wraps plain text in a root, Xhtml
-        /// to Text strips markup. A missing type attribute means text.
+        /// or Html to Text strips markup. A missing type attribute means text.
         /// </summary>
         static string ReadRichContent(XmlReader reader, NamespaceRefs namespaces, CastTo castTo)
         {
@@ -519,6 +521,12 @@ namespace SeldeTec.FeedCore.Readers
                         if (type == ContentType.Xhtml)
                         {
                             content = Utility.XhtmlToText(content);
+                        }
+                        else if (type != ContentType.Text)
+                        {
+                            // Html need not be well-formed XML, so its tags are dropped and its
+                            // entities decoded.
+                            content = HttpUtility.HtmlDecode(Regex.Replace(content, "<[^>]*>", string.Empty));
                         }
                         break;
                     }

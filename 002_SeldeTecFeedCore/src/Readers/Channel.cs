@@ -38,8 +38,7 @@ namespace SeldeTec.FeedCore.Readers
             {
                 result.Append(" No categories" + Environment.NewLine);
             }
-            // This line prints the channel Title again, not the item count.
-            result.Append("  Items: " + Title + Environment.NewLine);
+            result.Append("  Items: " + Items.Count + Environment.NewLine);
             foreach (Item itm in this.Items)
             {
                 result.Append(Indent(4, itm.ToString()));

@@ -155,7 +155,9 @@ namespace SeldeTec.FeedCore.Readers
                                 {
                                     if (reader.LocalName.ToLower() == "creator")
                                     {
+                                        // already on the next node
                                         channel.Author = Util.ReadElementContent(reader);
+                                        continue;
                                     }
 
                                 }
@@ -221,13 +223,13 @@ namespace SeldeTec.FeedCore.Readers
                         reader.LocalName.ToLower() == "li")
                     {
                         string uid = reader.GetAttribute("resource", rdfNamespaces.Syntax);
-                        if (uid != null)
+                        Uri resource;
+                        if (uid != null && Uri.TryCreate(uid, UriKind.Absolute, out resource))
                         {
-                            // Resources are lower-cased before hashing, while item links are
-                            // hashed as read, so the two match only when the link is already lower
-                            // case. Duplicate resources keep their position but take the current
-                            // count.
-                            result[stringEncoder.Encode(uid.ToLower())] = result.Count;
+                            // Resources are hashed in the same absolute form as item links, so the
+                            // two match. Duplicate resources keep their position but take the
+                            // current count.
+                            result[stringEncoder.Encode(resource.AbsoluteUri)] = result.Count;
                         }
                     }
                 }
@@ -247,7 +249,7 @@ namespace SeldeTec.FeedCore.Readers
             while (readOk && reader.Depth > itemTagDepth)
             {
                 if (reader.Depth == itemTagDepth + 1 
-                    ||
+                    &&
                     reader.NodeType == XmlNodeType.Element)
                 {
                     if (rdfNamespaces.CurrentNamespaceIs(rdfNamespaces.Base))
@@ -261,9 +263,11 @@ namespace SeldeTec.FeedCore.Readers
                                 }
                             case "link":
                                 {
-                                    // A malformed item link throws, failing the whole feed.
-                                    newItem.Link = new Uri(Util.ReadElementContent(reader));
-                                    newItem.UniqueIdentifier = encoder.Encode(newItem.Link.AbsoluteUri);
+                                    // A link without a scheme is taken as http, as for the
+                                    // channel; one still malformed is left out.
+                                    string link = Util.ReadElementContent(reader);
+                                    if (Uri.TryCreate(link, UriKind.Absolute, out newItem.Link) || Uri.TryCreate("http://" + link, UriKind.Absolute, out newItem.Link))
+                                        newItem.UniqueIdentifier = encoder.Encode(newItem.Link.AbsoluteUri);
                                     continue;
                                 }
                             case "description":
@@ -310,11 +314,12 @@ namespace SeldeTec.FeedCore.Readers
                         {
                             if (reader.NodeType == XmlNodeType.Element && reader.LocalName.ToLower() == "encoded")
                             {
-                                // Takes the node that follows content:encoded as its value; a
-                                // blank value leaves the description unchanged. Its end tag is
-                                // passed over.
-                                if (reader.Read())	// read the value
+                                // Takes the first content node inside content:encoded, past any
+                                // whitespace, as its value; an empty element or a blank value
+                                // leaves the description unchanged. Its end tag is passed over.
+                                if (!reader.IsEmptyElement && reader.Read())	// read the value
                                 {
+                                    reader.MoveToContent();
                                     string value = reader.Value;
                                     if (value != null)
                                     {
