@@ -452,12 +452,10 @@ namespace SeldeTec.Syncro
 									SubscriptionNode sn;
 									if (map.Subscriptions.TryGetValue(item.Key, out sn))
 									{
-										// Moves the node's whole current local total, which may
-										// include points added after the request was built, not
-										// only the amount recorded in _subsLocalPointsSent.
-										sn.AccumulatedPointsServer += sn.AccumulatedPointsLocal;
-										// Leaves local points at zero.
-										sn.AccumulatedPointsLocal -= sn.AccumulatedPointsLocal;
+										// Moves only the amount recorded in _subsLocalPointsSent;
+										// points added after the request was built stay local.
+										sn.AccumulatedPointsServer += item.Value;
+										sn.AccumulatedPointsLocal -= item.Value;
 									}
 								}
 							}
@@ -943,11 +941,11 @@ namespace SeldeTec.Syncro
 				return null; // item to remove is removed...
 			}
 
-			// New subscriptions take the Id assigned by their constructor, which may differ from
-			// changedItem.Id; Children.Add registers them in the map under that id.
+			// New subscriptions take the server's id, as folders and tagged items do, so later
+			// changes for that id find them.
 			if (subscriptionNode == null)
 			{
-				subscriptionNode = new SubscriptionNode();
+				subscriptionNode = new SubscriptionNode() { Id = changedItem.Id };
 				insert = true;
 			}
 
@@ -1546,7 +1544,7 @@ namespace SeldeTec.Syncro
 		private void SynchroniseWithServer(object o)
 		{
 			// A quick check without the lock. A second caller that passes it waits on the lock,
-			// and the flag is not checked again inside it.
+			// and the flag is checked again inside it.
 			if (this._synchronizing)
 				return;
 
@@ -1554,8 +1552,9 @@ namespace SeldeTec.Syncro
 
 			lock (this._lockObject)
 			{
-				// After Dispose the root node, and so the journal, is gone.
-				if (this.JournalingStreamer == null)
+				// After Dispose the root node, and so the journal, is gone; a sync that ran while
+				// this caller waited has set the flag.
+				if (this.JournalingStreamer == null || this._synchronizing)
 					return;
 
 				// Cleared only by ProcessSyncChanges, so a response must be processed before
@@ -1886,6 +1885,7 @@ namespace SeldeTec.Syncro
 				taggedItemDetails.Id = taggedItem.Id;
 				taggedItemDetails.Title = taggedItem.Title;
 				taggedItemDetails.Description = taggedItem.Description;
+				taggedItemDetails.Category = taggedItem.Category;
 				taggedItemDetails.SubscriptionTitle = taggedItem.SubscriptionTitle;
 				taggedItemDetails.SubscriptionWebsiteLink = taggedItem.SubscriptionWebsiteLink;
 				taggedItemDetails.PublicationDate = taggedItem.PublicationDate;

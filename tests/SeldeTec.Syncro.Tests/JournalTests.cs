@@ -65,6 +65,24 @@ namespace SeldeTec.Syncro.Tests
 		}
 
 		[Fact]
+		public void AnEditedTaggedItemIsJournaledWithItsCategory()
+		{
+			var root = new RootNode { Id = Guid.NewGuid(), Title = "Root", SyncVersion = 1 };
+			NewsFeedItemNode item = Host.Item("One");
+			SubscriptionNode sub = Host.Subscription("A");
+			root.Children.Add(sub);
+			sub.NewsItems.Add(item);
+			var sm = new SyncroManager(Host.Settings(new Uri("http://127.0.0.1:1/")), root, new RecordingPolicy());
+			TaggedItem tagged = root.TaggedItems.TagItem(item, "mono");
+			tagged.Category = "Space";
+			tagged.Comment = "Worth keeping";
+			Host.Process(sm);
+
+			var edited = Host.Journal(root).OfType<TaggedItemChanged.TaggedItemEdited>().Single();
+			Assert.Equal(new[] { "Space", "Worth keeping" }, new[] { edited.Category, edited.Comment });
+		}
+
+		[Fact]
 		public void ClearJournalOfTreeItemsKeepsTheRestAndOfAllItemsEmptiesIt()
 		{
 			var root = new RootNode { Id = Guid.NewGuid(), Title = "Root", SyncVersion = 1 };

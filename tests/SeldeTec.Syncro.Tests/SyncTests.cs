@@ -166,6 +166,29 @@ namespace SeldeTec.Syncro.Tests
 		}
 
 		[Fact]
+		public void AnAddedSubscriptionKeepsTheServersIdSoLaterChangesFindIt()
+		{
+			var root = new RootNode { Id = Guid.NewGuid(), Title = "Root", SyncVersion = 1 };
+			// Its address changed after it was added, so the id no longer follows from the address.
+			Guid id = StringToGuidEncoder.OneOffEncode("http://old.example.com/feed");
+			var link = new Uri("http://new.example.com/feed");
+			var replies = new[] {
+				Response(2, false, new SubscriptionChangedV2 { Id = id, ChangeType = ChangeType.Added, ParentNode = root.Id, XmlLink = link, Title = "S" }),
+				Response(3, false, new SubscriptionChangedV2 { Id = id, ChangeType = ChangeType.Changed, ParentNode = root.Id, XmlLink = link, Title = "S2" }) };
+			int answered = 0;
+
+			using (var server = new SyncServer(request => replies[answered++]))
+			{
+				var sm = new SyncroManager(Host.Settings(server.Location), root, new RecordingPolicy());
+				Assert.Equal("", Host.Sync(sm));
+				Assert.Equal("", Host.Sync(sm));
+			}
+
+			Assert.Equal(new[] { "S2" }, Host.Titles(root));
+			Assert.Equal(id, root.Children[0].Id);
+		}
+
+		[Fact]
 		public void AnUnreadableJournalIsDroppedAndAFullSyncAsked()
 		{
 			var root = new RootNode { Id = Guid.NewGuid(), Title = "Root", SyncVersion = 4 };

@@ -227,8 +227,8 @@ namespace SeldeTec.FeedCore.NodeTree
         }
 
         /// <summary>
-        /// ID for the site.  This must not be set - a new ID is composed from XmlLink
-        /// if needed.
+        /// ID for the site.  This can be set only on a new node, before XmlLink - otherwise a
+        /// new ID is composed from XmlLink if needed.
         /// </summary>
         public override Guid Id
         {
@@ -238,9 +238,11 @@ namespace SeldeTec.FeedCore.NodeTree
             }
             set
             {
-                // The Id must stay derived from XmlLink because it is also the key for encrypting
+                // The Id must stay fixed once given, because it is also the key for encrypting
                 // the stored username and password.
-                throw new InvalidOperationException("Id cannot be set in a subscription node." /* see XmlLink setter */);
+                if (base.Id != Guid.Empty)
+                    throw new InvalidOperationException("Id cannot be set in a subscription node." /* see XmlLink setter */);
+                base.Id = value;
             }
         }
 
