@@ -19,7 +19,6 @@ namespace ExcelExportLib
             sb.Append(date.Day.ToString("00"));
             sb.Append("T");
             string timeIndicator = date.ToString("HH:mm:ss", CultureInfo.InvariantCulture);
-            if (timeIndicator.IndexOf(':') == 1) sb.Append('0');
             sb.Append(timeIndicator);
             return sb.ToString();
         }
